@@ -1,0 +1,10 @@
+namespace LTEMonitor
+{
+    internal static class Global
+    {
+        /// <summary>
+        /// The one Connector that the window and the command thread share.
+        /// </summary>
+        public static readonly Connector Connector = new Connector();
+    }
+}
