@@ -51,8 +51,9 @@ namespace LTEMonitor
                     }
                     i += escape_stx.Length;
 
-                    // After a valid sequence the loop does not break, so j keeps scanning. Later
-                    // 'm' characters are only matched if preceded by digits or ';'.
+                    // The scan ends at the first character that is not a digit or ';': an 'm'
+                    // after at least one of them closes a valid sequence, anything else is no
+                    // sequence. Text right after the sequence is left for the next run.
                     for (int j = i; j < str.Length; j++)
                     {
                         char ch = str[j];
@@ -68,6 +69,7 @@ namespace LTEMonitor
 
                             parse_mode(mode, items);
                             offset = j + 1;
+                            break;
                         }
                     }
                 }
