@@ -890,10 +890,11 @@ namespace ObveRo.COM
                     {
                         slideWindow.fireLog("REQ POL");
                         sendCommand(PACK);
+                        idleTimer.reset();   // the server hears the client's POL, as the client hears PACK
                     }
                     else if (packet.command == PACK)
                     {
-                        idleTimer.reset();   // client will invoke sendCommand(POL) when role is Client
+                        idleTimer.reset();
                     }
                     else
                     {
@@ -961,8 +962,9 @@ namespace ObveRo.COM
             {
                 if (idleTimer.IsTimeout)
                 {
-                    // Without PACK replies, the link resets after the idle retry limit. Only the
-                    // client sends POL, and the server just answers.
+                    // Without PACK replies (client) or POL requests (server), the link resets
+                    // after the idle retry limit. Only the client sends POL, and the server
+                    // answers it.
                     if (idleTimer.IsRetrySoldOut())
                     {
                         slideWindow.fireLog("Connection closed.... set to initial state");
