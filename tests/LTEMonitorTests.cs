@@ -4,6 +4,7 @@ using Stubs;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -219,13 +220,20 @@ namespace Tests
             using (var form = new MainForm())
             {
                 form.Show();
+                var connect = form.Controls.Find("btnConnect", true)[0];
+                var log = form.Controls.Find("txtLog", true)[0];
+                form.connect(new SerialCom(new SerialPort("/dev/ttyNoSuchPort")));
+                Assert.Contains("IOException", log.Text);
+                Assert.Equal("Connect", connect.Text);
+
                 form.connect(new ModemStub());
+                Assert.Equal("Disconnect", connect.Text);
                 var command = (TextBox)form.Controls.Find("txtCommand", true)[0];
                 var send = (Button)form.Controls.Find("btnSend", true)[0];
                 var fun = form.Controls.Find("lblFun", true)[0];
                 var cereg = form.Controls.Find("lblCereg", true)[0];
-                var log = form.Controls.Find("txtLog", true)[0];
-                foreach (var text in new[] { "AT+CFUN=1", "AT+CFUN?", "AT+FOO" })
+                var act = form.Controls.Find("lblAct", true)[0];
+                foreach (var text in new[] { "AT+CFUN=1", "AT+CFUN?", "AT+CEREG?", "AT+FOO" })
                 {
                     command.Text = text;
                     send.PerformClick();
@@ -235,6 +243,7 @@ namespace Tests
                 Assert.Equal("Normal", fun.Text);
                 Assert.Equal(Color.Lime, fun.BackColor);
                 Assert.Equal("Registered, Home network", cereg.Text);
+                Assert.Equal("E-UTRAN", act.Text);
                 Assert.Contains("AT+CFUN? : OK", log.Text);
             }
         }

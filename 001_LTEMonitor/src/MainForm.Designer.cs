@@ -372,6 +372,7 @@ namespace LTEMonitor
             this.Controls.Add(this.tableLayoutPanel);
             this.Name = "MainForm";
             this.Text = "LTE Monitor";
+            this.FormClosed += new FormClosedEventHandler(this.MainForm_FormClosed);
             this.tableLayoutPanel.ResumeLayout(false);
             this.flowConnection.ResumeLayout(false);
             this.flowConnection.PerformLayout();

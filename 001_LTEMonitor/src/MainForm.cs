@@ -61,6 +61,14 @@ namespace LTEMonitor
             connect(new SerialCom(new SerialPort(cmbPort.Text, Utility.atoi(txtBaud.Text))));
         }
 
+        /// <summary>
+        /// The command thread is a foreground thread, so the port is let go with the window.
+        /// </summary>
+        private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            Global.Connector.stop();
+        }
+
         private void btnSend_Click(object sender, EventArgs e)
         {
             string text = txtCommand.Text.Trim();
