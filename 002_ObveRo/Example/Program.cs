@@ -38,8 +38,8 @@ namespace ObveRo.Example
                 if (!waitFor(dlg, () => client.Connected && server.Connected)) return false;
                 for (int i = 0; i < messages.Length; i++)
                 {
-                    send(dlg, client, "from client: " + messages[i]);
-                    send(dlg, server, "from server: " + messages[i]);
+                    if (!send(dlg, client, "from client: " + messages[i])
+                        || !send(dlg, server, "from server: " + messages[i])) return false;
                     dlg.updateStatus("Sent " + (i + 1) + " of " + messages.Length, 100 * (i + 1) / messages.Length, 100 * received / (2 * messages.Length + 1));
                 }
                 byte[] udp = Encoding.ASCII.GetBytes("status frame");
@@ -59,10 +59,14 @@ namespace ObveRo.Example
             Interlocked.Increment(ref received);
         }
 
-        static void send(RunnableDialog dlg, SlideWindow window, string text)
+        /// <summary>
+        /// False when the dialog is cancelled before the window has room.
+        /// </summary>
+        static bool send(RunnableDialog dlg, SlideWindow window, string text)
         {
-            waitFor(dlg, () => window.AvailableWindow > 0);
+            if (!waitFor(dlg, () => window.AvailableWindow > 0)) return false;
             window.send(Encoding.ASCII.GetBytes(text));
+            return true;
         }
 
         /// <summary>
