@@ -35,9 +35,10 @@ namespace LTEMonitor
                     stop();
                 }
 
+                // Subscribes before open, so what the port raises as it opens is not lost.
                 comObject = obj;
-                comObject.open();
                 comObject.dataReceived += ComObject_dataReceived;
+                comObject.open();
 
                 start_thread();
             }
