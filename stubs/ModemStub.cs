@@ -33,19 +33,25 @@ namespace Stubs
             deliver(Encoding.ASCII.GetBytes("\x1b[32mmodem ready\x1b[0m\r\n"));
         }
 
+        /// <summary>
+        /// Takes one write at a time, as a serial port does, so a line is answered once.
+        /// </summary>
         public override int write(byte[] buffer, int offset, int length)
         {
-            input.Append(Encoding.ASCII.GetString(buffer, offset, length));
-            string text = input.ToString();
-            int end;
-            while ((end = text.IndexOfAny(new[] { '\r', '\n' })) >= 0)
+            lock (this)
             {
-                string line = text.Substring(0, end).Trim();
-                text = text.Substring(end + 1);
-                if (line.Length != 0) answer(line);
+                input.Append(Encoding.ASCII.GetString(buffer, offset, length));
+                string text = input.ToString();
+                int end;
+                while ((end = text.IndexOfAny(new[] { '\r', '\n' })) >= 0)
+                {
+                    string line = text.Substring(0, end).Trim();
+                    text = text.Substring(end + 1);
+                    if (line.Length != 0) answer(line);
+                }
+                input.Clear().Append(text);
+                return length;
             }
-            input.Clear().Append(text);
-            return length;
         }
 
         void answer(string line)
