@@ -12,6 +12,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -59,11 +60,20 @@ namespace Tests
         }
     }
 
-    public class SlideWindowTests
+    public class SlideWindowTests : IDisposable
     {
         SlideWindow client = new SlideWindow();
         SlideWindow server = new SlideWindow();
         List<string> serverLog = new List<string>();
+
+        /// <summary>
+        /// Stops both windows even when a test fails, so their threads do not keep the run alive.
+        /// </summary>
+        public void Dispose()
+        {
+            client.stop();
+            server.stop();
+        }
 
         void connect()
         {
@@ -102,45 +112,28 @@ namespace Tests
             server.UDPDataReceived += (sender, e) => { lock (udp) udp.Add(e); };
             Assert.Throws<Exception>(() => client.send(new byte[] { 1 }));
             connect();
-            try
-            {
-                var up = Enumerable.Range(0, 7).Select(i => "up " + i + " \x02\x03#").ToList();
-                var down = Enumerable.Range(0, 7).Select(i => "down " + i).ToList();
-                var sending = new Thread(() => send(server, down));
-                sending.Start();
-                send(client, up);
-                sending.Join();
-                client.sendUDP(new byte[] { 9, 8, 7 }, 1, 2);
+            var up = Enumerable.Range(0, 7).Select(i => "up " + i + " \x02\x03#").ToList();
+            var down = Enumerable.Range(0, 7).Select(i => "down " + i).ToList();
+            var sending = Task.Run(() => send(server, down));
+            send(client, up);
+            sending.Wait();
+            client.sendUDP(new byte[] { 9, 8, 7 }, 1, 2);
 
-                Wait.For(() => atServer.Count == up.Count && atClient.Count == down.Count && udp.Count == 1);
-                Assert.Equal(up, atServer);
-                Assert.Equal(down, atClient);
-                Assert.Equal(0, udp[0].type);
-                Assert.Equal(new byte[] { 8, 7 }, udp[0].buffer);
-            }
-            finally
-            {
-                client.stop();
-                server.stop();
-            }
+            Wait.For(() => atServer.Count == up.Count && atClient.Count == down.Count && udp.Count == 1);
+            Assert.Equal(up, atServer);
+            Assert.Equal(down, atClient);
+            Assert.Equal(0, udp[0].type);
+            Assert.Equal(new byte[] { 8, 7 }, udp[0].buffer);
         }
 
         [Fact]
         public void The_server_stays_connected_without_data()
         {
             connect();
-            try
-            {
-                Thread.Sleep(10000);
-                Assert.True(server.Connected);
-                Assert.True(client.Connected);
-                lock (serverLog) Assert.DoesNotContain("Connection closed.... set to initial state", serverLog);
-            }
-            finally
-            {
-                client.stop();
-                server.stop();
-            }
+            Thread.Sleep(10000);
+            Assert.True(server.Connected);
+            Assert.True(client.Connected);
+            lock (serverLog) Assert.DoesNotContain("Connection closed.... set to initial state", serverLog);
         }
 
         [Fact]
@@ -196,17 +189,20 @@ namespace Tests
         [Fact]
         public void RunnableDialog_shows_progress_and_returns_OK_or_Cancel()
         {
+            // The worker only records what it sees: an assertion failing on its thread would end
+            // the whole run.
             var work = new Work();
+            Thread worker = null;
             work.Run = dlg =>
             {
-                Assert.NotEqual(Thread.CurrentThread, dlg.Tag);
+                worker = Thread.CurrentThread;
                 dlg.updateStatus("working", 40, 20);
                 return true;
             };
             using (var dlg = new RunnableDialog(work, null, null))
             {
-                dlg.Tag = Thread.CurrentThread;
                 Assert.Equal(DialogResult.OK, dlg.ShowDialog());
+                Assert.NotEqual(Thread.CurrentThread, worker);
                 Assert.Equal("working", dlg.MSG);
                 Assert.Equal(40, dlg.TotalValue);
                 Assert.Equal(20, dlg.CurrentValue);
@@ -217,8 +213,8 @@ namespace Tests
             {
                 var cancel = (Button)dlg.Controls.Find("btnCancel", true)[0];
                 dlg.BeginInvoke(new Action(cancel.PerformClick));
-                Wait.For(() => dlg.IsClosing);
-                stopped = true;
+                for (int i = 0; i < 500 && !dlg.IsClosing; i++) Thread.Sleep(10);
+                stopped = dlg.IsClosing;
                 return false;
             };
             Assert.Equal(DialogResult.Cancel, RunnableDialog.run(work));
