@@ -125,12 +125,16 @@ namespace Tests
         [Fact]
         public void CME_ERROR_fails_the_command_and_its_handler_hears_it_once()
         {
+            var begun = new List<AT3GPPCommand>();
+            Global.Connector.ATCommandBeginTx += (sender, e) => { lock (begun) begun.Add(e.Value); };
             startModem();
             var pin = queue("AT+CPIN=\"0000\"");
-            waitOutcomes(1);
+            var cfun = queue("AT+CFUN?");
+            waitOutcomes(2);
             Thread.Sleep(300);
 
-            Assert.False(outcomes.Single().Item2);
+            Assert.Equal(new[] { pin, cfun }, begun);
+            Assert.Equal(new[] { false, true }, outcomes.Select(o => o.Item2));
             Assert.True(pin.Handled);
             Assert.Equal("+CME ERROR", pin.Responses[0].command);
             Assert.Equal(16, pin.Responses[0][0].intValue);

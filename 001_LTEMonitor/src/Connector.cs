@@ -210,11 +210,10 @@ namespace LTEMonitor
                         return;
                     }
                     c?.add_response(e);
-                    // A +CME ERROR notification sends the command again but also marks it as
-                    // failed, so the loop moves on rather than waiting for the resend.
+                    // A +CME ERROR notification is the command's final result: it marks the
+                    // command as failed and is not sent again, so its answer cannot reach the next.
                     if (e.evt == AT3GPPParser.event_type_t.evt_notification && e.command == AT3GPPResponse.CME_ERROR)
                     {
-                        write_command(c);
                         c.set_handled(false);
                         set_command_handle_result(c, false, null);
                     }
