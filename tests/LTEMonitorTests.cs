@@ -141,6 +141,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Starting_again_after_the_port_dropped_lets_go_of_the_old_port()
+        {
+            var old = startModem();
+            old.close();
+            Global.Connector.start(new ModemStub());
+            Wait.For(() => { lock (elements) return elements.Count == 2; });
+            byte[] ok = Encoding.ASCII.GetBytes("\r\nOK\r\n");
+            old.fireDataReceive(ok, ok.Length);
+
+            Assert.Equal(2, elements.Count);
+        }
+
+        [Fact]
         public void A_command_that_nobody_answers_times_out()
         {
             Global.Connector.start(new NullModem(new NullModem()));

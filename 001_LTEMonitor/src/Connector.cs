@@ -28,9 +28,9 @@ namespace LTEMonitor
         {
             try
             {
-                // Restarting closes the previous port and thread first, so two threads never
-                // compete for the queue.
-                if (comObject != null && comObject.ready())
+                // Restarting closes the previous port and thread first, even when that port has
+                // dropped, so two threads never compete for the queue.
+                if (comObject != null)
                 {
                     stop();
                 }
