@@ -207,6 +207,21 @@ namespace Tests
             Assert.NotNull(AT3GPPResponse.get_command(parse("+CGDCONT: 1,\"IP\",\"apn\",\"10.0.0.1\",0,0,1")));
         }
 
+        [Fact]
+        public void AT3GPPResponseParser_keeps_each_parameter_in_its_place_after_a_quoted_field()
+        {
+            var connector = new Connector();
+            connector.addListener(new LineParser());
+            var parser = new AT3GPPResponseParser(connector);
+            string[] tokens = null;
+            parser.ReceivedHandler += (sender, evt, t) => tokens = t;
+            byte[] line = Encoding.ASCII.GetBytes("+CGDCONT: 1,\"IP\",(0-1),\"\",2");
+            parser.Parser_LineReceivedHandler(line, line.Length);
+
+            Wait.For(() => tokens != null);
+            Assert.Equal(new[] { "+CGDCONT", " 1", "IP", "0-1", "", "2" }, tokens);
+        }
+
         static List<string> colours(string text)
         {
             var runs = new List<string>();

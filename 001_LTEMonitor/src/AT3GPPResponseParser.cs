@@ -87,6 +87,7 @@ namespace LTEMonitor
             bool inside_quata = false;
             bool isSingleQuote = false;
             bool inside_body = false;
+            bool closed = false;
             bool consume;
 
             // An empty string skips this check and returns true with no tokens.
@@ -98,7 +99,8 @@ namespace LTEMonitor
 
             foreach (var ch in str)
             {
-                consume = false;
+                bool after_close = closed;
+                consume = closed = false;
                 if (inside_quata)
                 {
                     // A quote only closes on the same kind of quote that opened it, so "it's"
@@ -106,7 +108,7 @@ namespace LTEMonitor
                     if ((ch == '\'' || ch == '"')
                         && isSingleQuote == (ch == '\''))
                     {
-                        consume = true;
+                        consume = closed = true;
                         inside_quata = false;
                     }
                     else
@@ -118,7 +120,7 @@ namespace LTEMonitor
                 {
                     if (ch == ')')
                     {
-                        consume = true;
+                        consume = closed = true;
                         inside_body = false;
                     }
                     else
@@ -146,8 +148,9 @@ namespace LTEMonitor
                 else if (ch == ',')
                 {
                     // Each comma ends a token, so empty fields become empty strings and keep their
-                    // position.
-                    consume = true;
+                    // position. A comma right after a closing quote or bracket only separates, as
+                    // that token has already ended.
+                    consume = !after_close;
                 }
                 else
                 {
