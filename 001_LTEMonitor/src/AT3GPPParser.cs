@@ -191,7 +191,7 @@ namespace LTEMonitor
                     e.evt = event_type_t.evt_notification;
                     parse_params(str, 0, e);
                 }
-                else if (str.Contains("AT"))
+                else if (str.StartsWith("AT"))
                 {
                     e.evt = event_type_t.evt_command;
                     parse_params(str, 2, e);
