@@ -126,6 +126,47 @@ namespace Tests
             Assert.Equal(new byte[] { 8, 7 }, udp[0].buffer);
         }
 
+        /// <summary>
+        /// Starts the window on one end of a cable whose far end the test drives by hand: put
+        /// writes a frame to the window, and the frames the window writes come back from next.
+        /// </summary>
+        Func<byte[]> drive(SlideWindow window, out Action<byte[]> put)
+        {
+            var near = new NullModem();
+            var far = new NullModem(near);
+            var frames = new System.Collections.Concurrent.BlockingCollection<byte[]>();
+            var packet = new Packet();
+            packet.PacketReceived += (sender, e) => frames.Add(e.data);
+            far.dataReceived += (sender, e) => packet.addData(e.buf, e.len);
+            far.open();
+            put = data => { byte[] frame = Packet.encodePacket(data); far.write(frame, 0, frame.Length); };
+            window.COMObject = near;
+            window.start();
+            return () => { byte[] frame; Assert.True(frames.TryTake(out frame, 5000), "timed out"); return frame; };
+        }
+
+        const byte CMD = 0x20, SYN = 0x53, ACK = 0x41;
+
+        [Fact]
+        public void One_ACK_for_two_frames_frees_both_slots()
+        {
+            client.WindowSize = 4;
+            Action<byte[]> put;
+            var next = drive(client, out put);
+            Assert.Equal(new byte[] { CMD, SYN, 0, 0, 4 }, next());
+            put(new byte[] { CMD, SYN, 0, ACK, 0 });
+            Assert.Equal(new byte[] { CMD, ACK, 0, 0, 0 }, next());
+            client.send(new byte[] { (byte)'a' });
+            client.send(new byte[] { (byte)'b' });
+            Assert.Equal(new byte[] { 0x10, (byte)'a' }, next());
+            Assert.Equal(new byte[] { 0x11, (byte)'b' }, next());
+
+            put(new byte[] { CMD, ACK, 2, 0, 0 });
+            Wait.For(() => client.AvailableWindow == 3);
+            client.send(new byte[] { (byte)'c' });
+            Assert.Equal(new byte[] { 0x12, (byte)'c' }, next());
+        }
+
         [Fact]
         public void The_server_stays_connected_without_data()
         {

@@ -807,14 +807,14 @@ namespace ObveRo.COM
 
                     if (packet.command == ACK)
                     {
-                        // The ACK must cover at least one outstanding frame. Only the head frame
-                        // is removed, even if the ACK skips several.
+                        // The ACK must cover at least one outstanding frame. Every frame it
+                        // covers is removed, as one ACK covers several when an earlier one is lost.
                         if (start < rem && rem <= end)
                         {
                             slideWindow.startWindow = packet.window;
 
                             slideWindow.fireLog("RCV ACK : " + slideWindow.startWindow);
-                            slideWindow.removeHeadWindow();
+                            for (int i = start; i < rem; i++) slideWindow.removeHeadWindow();
 
                             slideWindow.timer.clearRetry();
                             slideWindow.timer.startTimer();
