@@ -809,12 +809,16 @@ namespace ObveRo.COM
                     {
                         // The ACK must cover at least one outstanding frame. Every frame it
                         // covers is removed, as one ACK covers several when an earlier one is lost.
+                        // The worker reads the indexes and the buffer under the same lock.
                         if (start < rem && rem <= end)
                         {
-                            slideWindow.startWindow = packet.window;
+                            lock (slideWindow)
+                            {
+                                slideWindow.startWindow = packet.window;
+                                for (int i = start; i < rem; i++) slideWindow.removeHeadWindow();
+                            }
 
                             slideWindow.fireLog("RCV ACK : " + slideWindow.startWindow);
-                            for (int i = start; i < rem; i++) slideWindow.removeHeadWindow();
 
                             slideWindow.timer.clearRetry();
                             slideWindow.timer.startTimer();
@@ -912,26 +916,38 @@ namespace ObveRo.COM
 
             public override bool run()
             {
-                int start = slideWindow.startWindow;
-                int end = slideWindow.endWindow;
-                int ack = slideWindow.ackWindow;
+                int start, end, ack;
                 int offset = 0;
+                byte[] frame = null;
 
-                if (start > end)
+                // An ACK on the receive thread moves startWindow and drops the head frame under
+                // the window's lock, so the indexes and the frame are read under it too. The frame
+                // is written outside it, as the port's receive thread holds the port's lock first.
+                lock (slideWindow)
                 {
-                    offset = slideWindow.windowSize - slideWindow.startWindow;
-                    start = (start + offset) % slideWindow.windowSize;
-                    end = (end + offset) % slideWindow.windowSize;
-                    ack = (ack + offset) % slideWindow.windowSize;
+                    start = slideWindow.startWindow;
+                    end = slideWindow.endWindow;
+                    ack = slideWindow.ackWindow;
+
+                    if (start > end)
+                    {
+                        offset = slideWindow.windowSize - slideWindow.startWindow;
+                        start = (start + offset) % slideWindow.windowSize;
+                        end = (end + offset) % slideWindow.windowSize;
+                        ack = (ack + offset) % slideWindow.windowSize;
+                    }
+
+                    // Send the next frame that is not yet sent. Its buffer index is its distance
+                    // from startWindow.
+                    if (start != end && (start<=ack && ack<end))
+                    {
+                        int p = ack - start;
+                        frame = slideWindow.sendBuffer[p];
+                    }
                 }
-
-                // Send the next frame that is not yet sent. Its buffer index is its distance from
-                // startWindow.
-                if (start != end && (start<=ack && ack<end))
+                if (frame != null)
                 {
-                    int p = ack - start;
-                    byte[] b = slideWindow.sendBuffer[p] ;
-                    sendWindow(b);
+                    sendWindow(frame);
 
                     slideWindow.ackWindow = (slideWindow.ackWindow + 1) % slideWindow.windowSize;
 
