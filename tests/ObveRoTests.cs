@@ -168,6 +168,20 @@ namespace Tests
         }
 
         [Fact]
+        public void The_server_answers_a_repeated_SYN_so_the_handshake_completes()
+        {
+            server.Role = SlideWindow.RoleEnum.Server;
+            Action<byte[]> put;
+            var next = drive(server, out put);
+            put(new byte[] { CMD, SYN, 0, 0, 2 });
+            Assert.Equal(new byte[] { CMD, SYN, 0, ACK, 0 }, next());
+            put(new byte[] { CMD, SYN, 0, 0, 2 });
+            Assert.Equal(new byte[] { CMD, SYN, 0, ACK, 0 }, next());
+            put(new byte[] { CMD, ACK, 0, 0, 0 });
+            Wait.For(() => server.Connected);
+        }
+
+        [Fact]
         public void The_server_stays_connected_without_data()
         {
             connect();

@@ -680,6 +680,10 @@ namespace ObveRo.COM
 
                 CommandPacket packet = ObveRo.Utility.ByteArrayToStruct<CommandPacket>(data);
 
+                // A SYN while waiting for ACK means our SYN/ACK was lost and the client tried
+                // again, so the handshake starts over and the SYN is answered once more.
+                if (packet.command == SYN) state = ListenState.Wait_SYN;
+
                 bool fin = false;
 
                 switch (state)
