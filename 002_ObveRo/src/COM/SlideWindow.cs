@@ -314,12 +314,12 @@ namespace ObveRo.COM
 
         public void send(byte[] buffer, int offset, int count)
         {
-            // The check runs outside the lock, so two concurrent callers can both see a free slot.
-            if (AvailableWindow == 0)
-                throw new Exception("Available window is 0");
-
             lock (this)
             {
+                // The check runs inside the lock, so two callers cannot both take the last free slot.
+                if (AvailableWindow == 0)
+                    throw new Exception("Available window is 0");
+
 				byte[] b = new byte[count+1];
 				// Header byte: high nibble DAT, low nibble the sequence number. For example, slot
 				// 3 gives 0x13.
