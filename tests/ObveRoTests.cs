@@ -269,11 +269,13 @@ namespace Tests
                 var cancel = (Button)dlg.Controls.Find("btnCancel", true)[0];
                 dlg.BeginInvoke(new Action(cancel.PerformClick));
                 for (int i = 0; i < 500 && !dlg.IsClosing; i++) Thread.Sleep(10);
+                Thread.Sleep(200);
                 stopped = dlg.IsClosing;
                 return false;
             };
+            // Cancel only asks the worker to stop; the dialog closes once the worker returns.
             Assert.Equal(DialogResult.Cancel, RunnableDialog.run(work));
-            Wait.For(() => stopped);
+            Assert.True(stopped);
         }
     }
 

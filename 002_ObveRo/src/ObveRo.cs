@@ -49,6 +49,9 @@ namespace ObveRo
         public RunnableDialog(Runnable runnable, object param1, object param2, object param3)
         {
             InitializeComponent();
+            // Cancel and Escape only ask the worker to stop, and the dialog closes when it returns,
+            // so the button gives the dialog no result of its own.
+            btnCancel.DialogResult = DialogResult.None;
 
             this.param1 = param1;
             this.param2 = param2;
