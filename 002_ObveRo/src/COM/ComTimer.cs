@@ -10,7 +10,7 @@ namespace ObveRo.COM {
         private const uint defaultRetry = 5;
         
         private long timeout = defaultTimeout;
-        private DateTime sd = DateTime.Now;
+        private DateTime startTime = DateTime.Now;
         private uint retry = defaultRetry;
         private uint currentRetry = 0;
 
@@ -22,7 +22,7 @@ namespace ObveRo.COM {
         }
 
         public double Elapse {
-            get { return (DateTime.Now - sd).TotalMilliseconds; }
+            get { return (DateTime.Now - startTime).TotalMilliseconds; }
         }
 
         public int ElapseSec {
@@ -30,7 +30,7 @@ namespace ObveRo.COM {
         }
 
         public bool IsTimeout {
-            get { return (DateTime.Now - sd).TotalMilliseconds >= timeout; }
+            get { return (DateTime.Now - startTime).TotalMilliseconds >= timeout; }
         }
 
         public uint Retry {
@@ -55,7 +55,7 @@ namespace ObveRo.COM {
         /// IsRetrySoldOut true.
         /// </summary>
         public void startTimer() {
-            sd = DateTime.Now;
+            startTime = DateTime.Now;
             addRetry();
         }
     }
