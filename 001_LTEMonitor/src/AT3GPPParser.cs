@@ -155,7 +155,7 @@ namespace LTEMonitor
         {
             if (connector != null)
             {
-                var obj = connector.getParser("Line Parser") as LineParser;
+                var obj = connector.getParser(LineParser.ParserName) as LineParser;
                 if (obj == null)
                 {
                     throw new Exception("LineParser should be create prior to 3GPP-response-parser");

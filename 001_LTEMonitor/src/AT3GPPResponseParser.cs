@@ -41,7 +41,7 @@ namespace LTEMonitor
         /// </summary>
         public AT3GPPResponseParser(Connector connector) : base(connector)
         {
-            var obj = connector.getParser("Line Parser") as LineParser;
+            var obj = connector.getParser(LineParser.ParserName) as LineParser;
             if (obj == null)
             {
                 throw new Exception("LineParser should be create prior to 3GPP-response-parser");

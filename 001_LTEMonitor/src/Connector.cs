@@ -221,7 +221,7 @@ namespace LTEMonitor
             };
             // Requires the 3GPP parser to be registered before start, or parser is null and the
             // thread throws.
-            var parser = (Global.Connector.getParser("3GPP Parser") as AT3GPPParser);
+            var parser = Global.Connector.getParser(AT3GPPParser.ParserName) as AT3GPPParser;
             parser.ReceivedHandler += response_handler;
 
             try
