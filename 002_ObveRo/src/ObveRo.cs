@@ -760,7 +760,7 @@ namespace ObveRo
 
         public static void padStream(MemoryStream stream, int length)
         {
-            padStream(stream, (byte)0, length);
+            padStream(stream, 0, length);
         }
 
         /// <summary>
@@ -795,7 +795,7 @@ namespace ObveRo
         /// </summary>
         public static DateTime deviceTime2date(uint sec)
         {
-            return new DateTime(2000, 1, 1).AddSeconds((double)sec);
+            return new DateTime(2000, 1, 1).AddSeconds(sec);
         }
 
         /// <summary>

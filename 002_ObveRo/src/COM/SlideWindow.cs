@@ -340,7 +340,7 @@ namespace ObveRo.COM
             {
                 byte[] b = new byte[count + 1];
                 // The low nibble is always 0 here, so receivers see type 0.
-                b[0] = (byte)(UDP);
+                b[0] = UDP;
                 Array.Copy(buffer, offset, b, 1, count);
                 udpBuffer.Add(b);
             }
