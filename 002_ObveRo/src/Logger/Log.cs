@@ -13,7 +13,7 @@ namespace ObveRo.Logger
         public interface ILogger
         {
             void addLine(object obj);
-            void @add(object obj);
+            void add(object obj);
         }
 
         public class LogObject
