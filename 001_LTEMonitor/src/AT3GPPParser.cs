@@ -340,14 +340,12 @@ namespace LTEMonitor
         /// </summary>
         int move_to_char(string str, char ch, int offset, bool exact)
         {
-            int p = offset;
-            while (p < str.Length)
+            while (offset < str.Length)
             {
-                if (str[p] == ch)
+                if (str[offset] == ch)
                 {
-                    return p;
+                    return offset;
                 }
-                p++;
                 offset++;
             }
             if (exact)
