@@ -59,7 +59,7 @@ namespace ObveRo
             this.runnable = runnable;
 
             thread = new ThreadBase(
-                new Parameterized_ThreadStart(ExplorerProc), null);
+                new Parameterized_ThreadStart(WorkerProc), null);
             thread.ThreadStopped +=
                 new ThreadProcEventHandler(thread_ThreadStopped);
         }
@@ -195,7 +195,7 @@ namespace ObveRo
         /// Runs on the worker thread. The runnable gets the dialog so it can report progress and
         /// poll IsClosing or FastExit to stop early.
         /// </summary>
-        private bool ExplorerProc(object t, object ext_param)
+        private bool WorkerProc(object t, object ext_param)
         {
             return runnable.run(this);
         }
