@@ -924,9 +924,10 @@ namespace ObveRo.COM
                 int offset = 0;
                 byte[] frame = null;
 
-                // An ACK on the receive thread moves startWindow and drops the head frame under
-                // the window's lock, so the indexes and the frame are read under it too. The frame
-                // is written outside it, as the port's receive thread holds the port's lock first.
+                // An ACK on the receive thread moves startWindow and drops the frames it covers
+                // under the window's lock, so the indexes and the frame are read under it too. The
+                // frame is written outside it, as the port's receive thread holds the port's lock
+                // first.
                 lock (slideWindow)
                 {
                     start = slideWindow.startWindow;
